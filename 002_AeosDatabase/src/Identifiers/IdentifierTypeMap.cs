@@ -1,0 +1,25 @@
+using AeosDatabase.Entities.Processing;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace AeosDatabase.Entities.Identifiers;
+
+[Table("identifiertypemap", Schema = "dbo")]
+public sealed class IdentifierTypeMap : IAeosEntity
+{
+    [Required]
+    [Column("objectid", TypeName = "bigint")]
+    public long Id { get; set; }
+ 
+    [Column("uniqueid", TypeName = "varchar(36)")]
+    [MaxLength(36)]
+    public string? UniqueId { get; set; }
+ 
+    [Column("filtertype", TypeName = "int")]
+    public int? FilterType { get; set; }
+ 
+    [Required]
+    [Column("name", TypeName = "varchar(50)")]
+    [MaxLength(50)]
+    public string Name { get; set; } = "";
+}
