@@ -52,11 +52,11 @@ public class AeosCarrierService(AeosDbContext context)
             {
                 freeFieldQuery = freeFieldQuery
                     .Where(p => 
-                        p.FreeFieldDefinition.Name == v.Key 
-                        && p.Value == v.Value);
+                        _context.FreeFieldAssignments.Any(a => a.CarrierId == p.CarrierId
+                        && a.FreeFieldDefinition.Name == v.Key && a.Value == v.Value));
             }
             
-            q = freeFieldQuery.Select(p => p.CarrierId);
+            q = freeFieldQuery.Select(p => p.CarrierId).Distinct();
             
         }
         else
@@ -88,11 +88,11 @@ public class AeosCarrierService(AeosDbContext context)
             foreach (var v in values)
             {
                 freeFieldQuery = freeFieldQuery
-                    .Where(p => p.FreeFieldDefinition.Name == v.Key 
-                                && p.Value == v.Value);
+                    .Where(p => _context.FreeFieldAssignments.Any(a => a.CarrierId == p.CarrierId
+                                && a.FreeFieldDefinition.Name == v.Key && a.Value == v.Value));
             }
             
-            q = freeFieldQuery.Select(p => p.CarrierId);
+            q = freeFieldQuery.Select(p => p.CarrierId).Distinct();
             
         }
         else

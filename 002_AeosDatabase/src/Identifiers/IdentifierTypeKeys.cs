@@ -1,4 +1,3 @@
-using AeosDatabase.Entities.Processing;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using AeosDatabase.Entities.Processing;
 using AeosDatabase.Entities.Tokens;
 
 namespace AeosDatabase.Entities.Identifiers;

@@ -250,7 +250,7 @@ WHERE 1=1";
             for(var i = 0; i < whereStatements.Length; i++)
             {
                 var splitWhere = whereStatements[i].Split(';');
-                cmd.CommandText += $" AND [f0].[name] = @n{i} AND [f].[value] = @v{i}";
+                cmd.CommandText += $" AND [f].[carrierobjectid] IN (SELECT [a].[carrierobjectid] FROM [dbo].[freefieldassignment] AS [a] INNER JOIN [dbo].[freefielddefinition] AS [d] ON [a].[freefieldobjectid] = [d].[objectid] WHERE [d].[name] = @n{i} AND [a].[value] = @v{i})";
                 cmd.Parameters.AddWithValue($"@n{i}", splitWhere[0]);
                 cmd.Parameters.AddWithValue($"@v{i}", splitWhere[1]);
             }
@@ -726,7 +726,7 @@ ORDER BY f.carrierobjectid, f0.Name";
         }
         
         var cmdText = $"SELECT {columns} FROM [dbo].[{TABLE_CARRIER}]";
-        Utils.ValidateSqlCommand(cmdText, checkForAlias: false);
+        Utils.ValidateSqlCommand(cmdText);
         return cmdText;
     }
 
@@ -759,8 +759,8 @@ ORDER BY f.carrierobjectid, f0.Name";
     {
         return op switch
         {
-            SortOrder.Asc => "ASC",
-            SortOrder.Desc => "DESC",
+            SortOrder.Ascending => "ASC",
+            SortOrder.Descending => "DESC",
             _ => throw new ArgumentOutOfRangeException(nameof(op), op, null)
         };
     }

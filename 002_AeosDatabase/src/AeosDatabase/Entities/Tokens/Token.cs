@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using AeosDatabase.Entities.Identifiers;
-using AeosDatabase.Entities.Processing;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace AeosDatabase.Entities.Tokens;

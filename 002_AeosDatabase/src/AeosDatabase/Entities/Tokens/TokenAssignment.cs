@@ -1,5 +1,4 @@
 using AeosDatabase.Entities.Carriers;
-using AeosDatabase.Entities.Processing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations;

@@ -1,0 +1,6 @@
+namespace AeosDatabase.Entities;
+
+/// <summary>
+/// Marks the entity classes of the AEOS database.
+/// </summary>
+public interface IAeosEntity;

@@ -1,0 +1,6 @@
+namespace solreVex.Shared.Models;
+
+public class SqlParseException(string message, List<string> errors) : Exception(message)
+{
+    public List<string> Errors { get; } = errors;
+}
