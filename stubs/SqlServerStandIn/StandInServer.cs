@@ -42,7 +42,7 @@ public sealed class StandInServer : IDisposable
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException or ObjectDisposedException or InvalidOperationException)
             {
                 // listener stopped
             }
@@ -80,7 +80,7 @@ public sealed class StandInServer : IDisposable
                     WriteMessage(stream, response.ToArray(), packetSize);
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException or SocketException or ObjectDisposedException)
             {
                 // client gone
             }
@@ -171,6 +171,58 @@ public sealed class StandInServer : IDisposable
     /// <summary>A SQL batch, or an RPC of sp_executesql: the statement text, then its declarations, then the values.</summary>
     private void Request(bool rpc, byte[] payload, TdsWriter response)
     {
+        var tokens = new TdsWriter();
+        try
+        {
+            var (sql, parameters) = ReadRequest(rpc, payload);
+            List<StatementResult> results;
+            lock (_store)
+            {
+                results = _store.Execute(sql, parameters);
+            }
+
+            for (var i = 0; i < results.Count; i++)
+            {
+                var result = results[i];
+                if (result.Columns != null)
+                {
+                    tokens.ColumnMetadata(result.Columns, Collation);
+                    foreach (var row in result.Rows)
+                    {
+                        tokens.Row(result.Columns, row);
+                    }
+                }
+
+                var more = rpc || i < results.Count - 1 ? 0x01 : 0x00;
+                var counted = result.Command != 0 ? 0x10 : 0x00;
+                tokens.Done(rpc ? (byte)0xFF : (byte)0xFD, (ushort)(more | counted), result.Command, result.Count);
+            }
+
+            if (rpc)
+            {
+                tokens.Byte(0x79).UInt32(0);
+                tokens.Done(0xFE, 0, 0, 0);
+            }
+            else if (results.Count == 0)
+            {
+                tokens.Done(0xFD, 0, 0, 0);
+            }
+        }
+        catch (Exception e)
+        {
+            // the statement's error, as SQL Server reports one: the caller gets a SqlException
+            tokens = new TdsWriter();
+            var error = new TdsWriter();
+            error.UInt32(50000).Byte(1).Byte(16).UsVarChar(e.Message).BVarChar("stand-in").BVarChar("").UInt32(1);
+            tokens.Byte(0xAA).UInt16((ushort)error.Length).Bytes(error.ToArray());
+            tokens.Done(rpc ? (byte)0xFE : (byte)0xFD, 0x02, 0, 0);
+        }
+
+        response.Bytes(tokens.ToArray());
+    }
+
+    private static (string Sql, Dictionary<string, object?> Parameters) ReadRequest(bool rpc, byte[] payload)
+    {
         var reader = new TdsReader(payload);
         reader.Skip((int)reader.UInt32() - 4);
         string sql;
@@ -199,49 +251,7 @@ public sealed class StandInServer : IDisposable
             sql = Encoding.Unicode.GetString(payload, reader.Position, reader.Remaining);
         }
 
-        List<StatementResult> results;
-        try
-        {
-            lock (_store)
-            {
-                results = _store.Execute(sql, parameters);
-            }
-        }
-        catch (Exception e)
-        {
-            var error = new TdsWriter();
-            error.UInt32(50000).Byte(1).Byte(16).UsVarChar(e.Message).BVarChar("stand-in").BVarChar("").UInt32(1);
-            response.Byte(0xAA).UInt16((ushort)error.Length).Bytes(error.ToArray());
-            response.Done(rpc ? (byte)0xFE : (byte)0xFD, 0x02, 0, 0);
-            return;
-        }
-
-        for (var i = 0; i < results.Count; i++)
-        {
-            var result = results[i];
-            if (result.Columns != null)
-            {
-                response.ColumnMetadata(result.Columns, Collation);
-                foreach (var row in result.Rows)
-                {
-                    response.Row(result.Columns, row);
-                }
-            }
-
-            var more = rpc || i < results.Count - 1 ? 0x01 : 0x00;
-            var counted = result.Command != 0 ? 0x10 : 0x00;
-            response.Done(rpc ? (byte)0xFF : (byte)0xFD, (ushort)(more | counted), result.Command, result.Count);
-        }
-
-        if (rpc)
-        {
-            response.Byte(0x79).UInt32(0);
-            response.Done(0xFE, 0, 0, 0);
-        }
-        else if (results.Count == 0)
-        {
-            response.Done(0xFD, 0, 0, 0);
-        }
+        return (sql, parameters);
     }
 
     public void Dispose()

@@ -97,7 +97,7 @@ public sealed class SqlServerProductionDataTests : IDisposable
         var table = context.SelectQuery(access);
 
         Assert.Equal(["cardid", "holder", "department", "issued"], table.Columns.Cast<DataColumn>().Select(p => p.ColumnName));
-        Assert.Equal("Card holder", table.Columns["holder"]!.Caption);
+        Assert.Equal(("Card holder", "department"), (table.Columns["holder"]!.Caption, table.Columns["department"]!.Caption));
         Assert.Equal(["Cid", "Bob", "Ann"], table.Rows.Cast<DataRow>().Select(p => p["holder"]));
         Assert.Equal(new DateTime(2024, 1, 1, 10, 0, 0), table.Rows.Find(1)!["issued"]);
         Assert.Equal(("prod", "cards", "cardid"), (table.Namespace, table.TableName, table.PrimaryKey.Single().ColumnName));

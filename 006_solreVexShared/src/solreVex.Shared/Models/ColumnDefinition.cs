@@ -15,7 +15,16 @@ public class ColumnDefinition
 
     public string ColumnTypeName { get; set; } = "";
 
-    public string AliasName { get; set; } = "";
+    private string? _aliasName;
+
+    /// <summary>
+    /// The name shown for the column (its caption); the column name where no alias is given.
+    /// </summary>
+    public string AliasName
+    {
+        get => string.IsNullOrEmpty(_aliasName) ? ColumnName : _aliasName;
+        set => _aliasName = value;
+    }
 
     public int? MaxLength { get; set; }
 
