@@ -285,38 +285,23 @@ public sealed class SqliteStore : IDisposable
         return parts.Length == 1 ? $"dbo.{parts[0]}" : $"{parts[^2]}.{parts[^1]}";
     }
 
-    private List<object?[]> Query(string sql)
-    {
-        using var cmd = new SqliteCommand(sql, _connection);
-        using var reader = cmd.ExecuteReader();
-        var rows = new List<object?[]>();
-        while (reader.Read())
-        {
-            var row = new object?[reader.FieldCount];
-            reader.GetValues(row!);
-            rows.Add(row.Select(v => v is DBNull ? null : v).ToArray());
-        }
-
-        return rows;
-    }
-
     /// <summary>Rebuilds the catalog views of SQL Server from the tables and views that exist.</summary>
     private void RefreshCatalog()
     {
         var catalog = new StringBuilder("DELETE FROM INFORMATION_SCHEMA.COLUMNS; DELETE FROM INFORMATION_SCHEMA.SCHEMATA; DELETE FROM sys.objects;");
         _columnNotNull.Clear();
         _identityColumns.Clear();
-        foreach (var schema in Query("PRAGMA database_list").Select(r => (string)r[1]!).Where(s => !CatalogSchemas.Contains(s)))
+        foreach (var schema in Run("PRAGMA database_list").Rows.Select(r => (string)r[1]!).Where(s => !CatalogSchemas.Contains(s)))
         {
             var schemaId = _schemaIds.TryGetValue(schema, out var sid) ? sid : _schemaIds[schema] = _schemaIds.Count + 1;
             catalog.Append($"INSERT INTO INFORMATION_SCHEMA.SCHEMATA VALUES ({Literal(schema)});");
-            foreach (var table in Query($"SELECT name, type FROM [{schema}].sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%'"))
+            foreach (var table in Run($"SELECT name, type FROM [{schema}].sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%'").Rows)
             {
                 var tableName = (string)table[0]!;
                 var key = $"{schema}.{tableName}";
                 var objectId = _objectIds.TryGetValue(key, out var oid) ? oid : _objectIds[key] = _objectIds.Count + 1;
                 catalog.Append($"INSERT INTO sys.objects VALUES ({Literal(tableName)}, '{((string)table[1]! == "view" ? "V" : "U")}', {schemaId}, {objectId});");
-                var columns = Query($"PRAGMA [{schema}].table_info([{tableName}])");
+                var columns = Run($"PRAGMA [{schema}].table_info([{tableName}])").Rows;
                 foreach (var column in columns)
                 {
                     var columnName = (string)column[1]!;
