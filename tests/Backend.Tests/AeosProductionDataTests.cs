@@ -89,6 +89,11 @@ public sealed class AeosProductionDataTests : IDisposable
         var filtered = new TableAccessDefinition(dataSource);
         filtered.FilterConditions.Add("contact_lastname", "de V%");
         Assert.Equal([103L], ProductionDataUtils.GetProductionDbContext(dataSource).SelectQuery(filtered).Rows.Cast<DataRow>().Select(p => p["objectid"]));
+
+        var byDepartment = new TableAccessDefinition(dataSource);
+        byDepartment.FilterConditions.Add("departement", "Security");
+        Assert.Equal([102L], ProductionDataUtils.GetProductionDbContext(dataSource).SelectQuery(byDepartment).Rows.Cast<DataRow>().Select(p => p["objectid"]));
+        Assert.Equal(1, ProductionDataUtils.GetProductionDbContext(dataSource).CountRows(byDepartment));
     }
 
     [Fact]

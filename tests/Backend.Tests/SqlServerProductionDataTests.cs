@@ -15,9 +15,10 @@ public sealed class SqlServerProductionDataTests : IDisposable
         CREATE SCHEMA prod;
         CREATE TABLE prod.cards (cardid int PRIMARY KEY NOT NULL, holder nvarchar(50) NOT NULL, department varchar(30), issued datetime, secret varchar(10));
         INSERT INTO prod.cards VALUES (1, 'Ann', 'IT', '2024-01-01 10:00:00', 'a1'), (2, 'Bob', 'HR', NULL, 'b2'), (3, 'Cid', 'IT', NULL, 'c3');
-        CREATE TABLE dbo.items (id INTEGER PRIMARY KEY, name varchar(20));
-        INSERT INTO dbo.items (name) VALUES ('pen'), ('ink'), ('pad');
-        CREATE VIEW dbo.itemview AS SELECT * FROM items;
+        CREATE SCHEMA shop;
+        CREATE TABLE shop.items (id INTEGER PRIMARY KEY, name varchar(20));
+        INSERT INTO shop.items (name) VALUES ('pen'), ('ink'), ('pad');
+        CREATE VIEW shop.itemview AS SELECT * FROM shop.items;
         """;
 
     private readonly StandIn _standIn = new(aeos: false, setup: Setup);
@@ -45,7 +46,7 @@ public sealed class SqlServerProductionDataTests : IDisposable
     private DataSource Items() => new()
     {
         DataConnection = new DataConnection { Provider = ProdDataProvider.MsSql, ConnectionString = _standIn.ConnectionString },
-        TableSchema = "dbo", TableName = "items", PrimaryKeyColumnName = "id"
+        TableSchema = "shop", TableName = "items", PrimaryKeyColumnName = "id"
     };
 
     private DataSource Query(string queryText, string primaryKey = "cardid") => new()
@@ -69,8 +70,8 @@ public sealed class SqlServerProductionDataTests : IDisposable
     public void BrowsesSchemasObjectsAndColumns()
     {
         using var context = ProductionDataUtils.GetProductionDbContext(Cards(false));
-        Assert.Equal(["dbo", "prod"], context.GetSchemas());
-        Assert.Equal(["items", "itemview"], context.GetObjects("dbo"));
+        Assert.Equal(["dbo", "prod", "shop"], context.GetSchemas());
+        Assert.Equal(["items", "itemview"], context.GetObjects("shop"));
         Assert.Equal(["cards"], context.GetObjects("prod"));
 
         var columns = context.GetColumns("cards", "prod");
@@ -202,7 +203,7 @@ public sealed class SqlServerProductionDataTests : IDisposable
         var dataSource = Items();
         dataSource.Columns.Add(new ColumnDefinition { ColumnName = "name", AliasName = "Item" });
 
-        var table = Utils.ExecuteSelectQuery(new SqlConnection(_standIn.ConnectionString), new TableAccessDefinition(dataSource), "SELECT * FROM dbo.itemview WHERE id < 3");
+        var table = Utils.ExecuteSelectQuery(new SqlConnection(_standIn.ConnectionString), new TableAccessDefinition(dataSource), "SELECT * FROM shop.itemview WHERE id < 3");
 
         Assert.Equal(["pen", "ink"], table.Rows.Cast<DataRow>().Select(p => p["name"]));
         Assert.Equal(("Item", "id", 3), (table.Columns["name"]!.Caption, table.PrimaryKey.Single().ColumnName, table.PrimaryKey[0].AutoIncrementSeed));

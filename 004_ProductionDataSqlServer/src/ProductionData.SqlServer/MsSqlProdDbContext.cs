@@ -208,7 +208,9 @@ public class MsSqlProdDbContext : ProductionDbContext
                     throw new InvalidOperationException("The values of the PrimaryKey column are not unique.");
                 }
 
-                primaryKey.AutoIncrement = Utils.IsColumnAutoIncrement(_connection, tName, primaryKey.ColumnName);
+                var schema = access.DataSource.TableSchema;
+                primaryKey.AutoIncrement = Utils.IsColumnAutoIncrement(_connection,
+                    string.IsNullOrWhiteSpace(schema) ? tName : $"{schema}.{tName}", primaryKey.ColumnName);
                 // Find the greatest Id in order to set Auto increment
                 // Doing this is useful in case we must create new rows in the client (WinForms).
                 // This step is MANDATORY to work. In any other case a new row would have an auto increment below

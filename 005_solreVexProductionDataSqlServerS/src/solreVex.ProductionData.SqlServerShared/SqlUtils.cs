@@ -259,7 +259,9 @@ namespace solreVex.ProductionData.SqlServerShared
         }
 
         // Check if PrimaryKey column is auto increment
-        primaryKeyColumn.AutoIncrement = IsColumnAutoIncrement(connection, tableName, primaryKeyColumn.ColumnName);
+        var schema = access.DataSource.TableSchema;
+        primaryKeyColumn.AutoIncrement = IsColumnAutoIncrement( connection,
+          string.IsNullOrWhiteSpace( schema ) ? tableName : $"{schema}.{tableName}", primaryKeyColumn.ColumnName );
 
         // If the column is defined as AutoIncrement, then set it to the proper AutoIncrementSeed - otherwise it will
         // generate duplicate keys

@@ -798,6 +798,10 @@ ORDER BY f.carrierobjectid, f0.Name";
             {
                 columnName = columnName[$"{TABLE_CONTACT}_".Length..];
             }
+            else if (columnDefinition.EntityName == TABLE_DEPARTMENT)
+            {
+                columnName = "name";
+            }
             
             // some conditional magic (ugly)
             if (paramCound > 0)
