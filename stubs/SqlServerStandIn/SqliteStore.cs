@@ -272,7 +272,13 @@ public sealed class SqliteStore : IDisposable
             sql = Regex.Replace(selectList.Value, @"(?:\[\w+\]|\w+)\.(?:\[(\w+)\]|(\w+))(?=\s*(?:,|\bFROM\b))", "$0 AS [$1$2]", options) + sql[selectList.Length..];
         }
 
-        sql = Regex.Replace(sql, @"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY", "LIMIT $2 OFFSET $1", options);
+        if (Regex.IsMatch(sql, @"\bFETCH\s+(?:NEXT|FIRST)\s+0\s+ROWS?\b", options))
+        {
+            throw new InvalidOperationException("A FETCH clause must fetch at least one row.");
+        }
+
+        sql = Regex.Replace(sql, @"\bOFFSET\s+(\S+)\s+ROWS?(?:\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY)?",
+            m => $"LIMIT {(m.Groups[2].Success ? m.Groups[2].Value : "-1")} OFFSET {m.Groups[1].Value}", options);
         return Regex.Replace(sql, @"\s+OUTPUT\s+INSERTED\.(\S+)\s+(VALUES\b.*?)\s*$", " $2 RETURNING $1", options);
     }
 

@@ -66,7 +66,8 @@ public sealed class AeosDatabaseTests : IDisposable
         var visitor = service.GetCarrierDto(103, null, ["Function", "Floor"], true, true, true, true)!;
         Assert.Equal(("Bakker", "V001", "3001"), (visitor.LastName, visitor.PersonnelNr, visitor.BadgeNumber));
         Assert.Equal(new Dictionary<string, string> { ["Function"] = "Visitor" }, visitor.FreeFieldValues);
-        Assert.Equal("de Vries", visitor.ContactPerson.LastName);
+        Assert.Equal(("de Vries", 101L), (visitor.ContactPerson.LastName, visitor.ContactPerson.Id));
+        Assert.Equal(101L, (await service.GetCarrierDtoAsync(103, includeContactPerson: true))!.ContactPerson.Id);
 
         var employee = (await service.GetCarrierDtoAsync(101, includeFreeFields: ["Floor"], includeBadgeNumber: true, includeDepartement: true, includePicture: true))!;
         Assert.Equal(("Engineering", "1001", "3", 16), (employee.DepartmentName, employee.BadgeNumber, employee.FreeFieldValues["Floor"], employee.Picture.Length));
@@ -105,6 +106,8 @@ public sealed class AeosDatabaseTests : IDisposable
     public void GivesImportErrorMessages()
     {
         Assert.Equal("Unknown contact person.", new Import { Errorcode = "24" }.GetImportErrorMessage());
+        Assert.Equal("Import not processed yet.", new Import().GetImportErrorMessage());
+        Assert.Equal("Unknown import error code 20.", new Import { Errorcode = "20" }.GetImportErrorMessage());
     }
 
     [Fact]

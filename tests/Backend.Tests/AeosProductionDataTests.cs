@@ -66,6 +66,7 @@ public sealed class AeosProductionDataTests : IDisposable
     [Fact]
     public void ReadsCarriersWithWhatBelongsToThem()
     {
+        _standIn.Server.Execute("INSERT INTO dbo.picture (objectid, carrierobjectid, picture, picturetype, creationdate, thumbnail) VALUES (402, 104, X'0102', 1, '2024-03-11', X'03')");
         var dataSource = Carriers();
         using var context = ProductionDataUtils.GetProductionDbContext(dataSource);
         var table = context.SelectQuery(new TableAccessDefinition(dataSource));
@@ -81,10 +82,12 @@ public sealed class AeosProductionDataTests : IDisposable
         var visitor = table.Rows.Find(103L)!;
         Assert.Equal(("3001", "de Vries", "j.devries@example.com", DBNull.Value),
             (visitor["badgenumber"], visitor["contact_lastname"], visitor["contact_email"], visitor["_FF_Floor"]));
+        Assert.Equal(new byte[] { 0x03 }, table.Rows.Find(104L)!["picture"]);
 
         var access = new TableAccessDefinition(dataSource) { Skip = 1, Take = 2 };
         access.OrderConditions.Add("lastname", SortOrder.Descending);
         Assert.Equal([102L, 103L], ProductionDataUtils.GetProductionDbContext(dataSource).SelectQuery(access).Rows.Cast<DataRow>().Select(p => p["objectid"]));
+        Assert.Equal([104L], context.SelectQuery(new TableAccessDefinition(dataSource) { Skip = 3 }).Rows.Cast<DataRow>().Select(p => p["objectid"]));
 
         var filtered = new TableAccessDefinition(dataSource);
         filtered.FilterConditions.Add("contact_lastname", "de V%");
@@ -107,6 +110,10 @@ public sealed class AeosProductionDataTests : IDisposable
         access.FilterConditions.Add("lastname", "%an%");
         access.FilterConditions.Add("objectid", 104L);
         Assert.Equal(2, context.CountRows(access));
+
+        var freeFieldOnly = new TableAccessDefinition(dataSource);
+        freeFieldOnly.FilterConditions.Add("_FF_Function", "Engineer");
+        Assert.Equal(4, context.CountRows(freeFieldOnly));
     }
 
     [Fact]

@@ -15,8 +15,9 @@ public sealed class SqlServerProductionDataTests : IDisposable
         CREATE SCHEMA prod;
         CREATE TABLE prod.cards (cardid int PRIMARY KEY NOT NULL, holder nvarchar(50) NOT NULL, department varchar(30), issued datetime, secret varchar(10));
         INSERT INTO prod.cards VALUES (1, 'Ann', 'IT', '2024-01-01 10:00:00', 'a1'), (2, 'Bob', 'HR', NULL, 'b2'), (3, 'Cid', 'IT', NULL, 'c3');
+        CREATE TABLE prod.rates (rateid int PRIMARY KEY NOT NULL, price money, fee smallmoney, amount numeric(9,2), share decimal(5,2));
         CREATE SCHEMA shop;
-        CREATE TABLE shop.items (id INTEGER PRIMARY KEY, name varchar(20));
+        CREATE TABLE shop.items (id INTEGER PRIMARY KEY, name varchar(20), [in stock] int);
         INSERT INTO shop.items (name) VALUES ('pen'), ('ink'), ('pad');
         CREATE VIEW shop.itemview AS SELECT * FROM shop.items;
         """;
@@ -72,7 +73,8 @@ public sealed class SqlServerProductionDataTests : IDisposable
         using var context = ProductionDataUtils.GetProductionDbContext(Cards(false));
         Assert.Equal(["dbo", "prod", "shop"], context.GetSchemas());
         Assert.Equal(["items", "itemview"], context.GetObjects("shop"));
-        Assert.Equal(["cards"], context.GetObjects("prod"));
+        Assert.Equal(["cards", "rates"], context.GetObjects("prod"));
+        Assert.All(context.GetColumns("rates", "prod").Skip(1), p => Assert.Equal("System.Decimal", p.ColumnTypeName));
 
         var columns = context.GetColumns("cards", "prod");
         Assert.Equal(["cardid", "holder", "department", "issued", "secret"], columns.Select(p => p.ColumnName));
@@ -104,8 +106,10 @@ public sealed class SqlServerProductionDataTests : IDisposable
         Assert.Equal(("prod", "cards", "cardid"), (table.Namespace, table.TableName, table.PrimaryKey.Single().ColumnName));
         Assert.False(table.PrimaryKey[0].AutoIncrement);
 
-        var page = ProductionDataUtils.GetProductionDbContext(dataSource).SelectQuery(new TableAccessDefinition(dataSource) { Skip = 1, Take = 1 });
-        Assert.Equal("Bob", page.Rows.Cast<DataRow>().Single()["holder"]);
+        var page = context.SelectQuery(new TableAccessDefinition(dataSource) { Skip = 1, Take = 1 });
+        Assert.Equal(("Bob", "cards"), (page.Rows.Find(2)!["holder"], page.TableName));
+        var rest = context.SelectQuery(new TableAccessDefinition(dataSource) { Skip = 1 });
+        Assert.Equal(["Bob", "Cid"], rest.Rows.Cast<DataRow>().Select(p => p["holder"]));
 
         var strict = new TableAccessDefinition(dataSource);
         strict.FilterConditions.Add("holder", "%n%");
@@ -118,6 +122,9 @@ public sealed class SqlServerProductionDataTests : IDisposable
 
         var query = Query("SELECT cardid, holder FROM prod.cards WHERE department = 'IT'");
         Assert.Equal([1, 3], ProductionDataUtils.GetProductionDbContext(query).SelectQuery(new TableAccessDefinition(query)).Rows.Cast<DataRow>().Select(p => p["cardid"]));
+        var queryFiltered = new TableAccessDefinition(query);
+        queryFiltered.FilterConditions.Add("holder", "C%");
+        Assert.Equal([3], ProductionDataUtils.GetProductionDbContext(query).SelectQuery(queryFiltered).Rows.Cast<DataRow>().Select(p => p["cardid"]));
     }
 
     [Fact]
@@ -145,6 +152,10 @@ public sealed class SqlServerProductionDataTests : IDisposable
 
         var query = Query("SELECT cardid, holder FROM prod.cards WHERE department = 'HR'");
         Assert.Equal(1, ProductionDataUtils.GetProductionDbContext(query).CountRows(new TableAccessDefinition(query)));
+        var queryFiltered = new TableAccessDefinition(query) { FilterIsLax = true };
+        queryFiltered.FilterConditions.Add("holder", "Bob");
+        queryFiltered.FilterConditions.Add("cardid", 1);
+        Assert.Equal(1, ProductionDataUtils.GetProductionDbContext(query).CountRows(queryFiltered));
     }
 
     [Fact]
@@ -156,6 +167,8 @@ public sealed class SqlServerProductionDataTests : IDisposable
         access.FilterConditions.Add("department", "IT");
         Assert.Equal(["cardid=1", "cardid=3"], context.SelectKeys(access).Select(p => $"{p.Name}={p.Value}"));
         Assert.Equal([2], context.SelectKeys(new TableAccessDefinition(dataSource), "WHERE holder = 'Bob'").Select(p => p.Value));
+        var query = Query("SELECT cardid, holder FROM prod.cards WHERE department = 'IT'");
+        Assert.Equal([3], ProductionDataUtils.GetProductionDbContext(query).SelectKeys(new TableAccessDefinition(query), "holder = 'Cid'").Select(p => p.Value));
     }
 
     [Fact]
@@ -176,13 +189,32 @@ public sealed class SqlServerProductionDataTests : IDisposable
         var table = context.SelectQuery(new TableAccessDefinition(Items()));
         table.Rows.Find(1)!["name"] = "pencil";
         table.Rows.Find(2)!.Delete();
-        table.Rows.Add(null, "clip");
+        table.Rows.Add(null, "clip", 5);
 
         Assert.Equal(3, context.UpdateQuery(table.GetChanges()!));
 
         var names = ProductionDataUtils.GetProductionDbContext(Items()).SelectQuery(new TableAccessDefinition(Items()))
             .Rows.Cast<DataRow>().Select(p => p["name"]);
         Assert.Equal(["pencil", "pad", "clip"], names);
+
+        table.AcceptChanges();
+        table.Rows.Find(3)!.Delete();
+        table.Rows.Add(null, "tape");
+        Assert.Equal(2, ProductionDataUtils.GetProductionDbContext(Items()).UpdateQuery(table.GetChanges()!));
+
+        var cards = Cards();
+        using var cardContext = ProductionDataUtils.GetProductionDbContext(cards);
+        var cardTable = cardContext.SelectQuery(new TableAccessDefinition(cards));
+        cardTable.Rows.Add(4, "Dan", "HR");
+        Assert.Equal(1, cardContext.UpdateQuery(cardTable.GetChanges()!));
+        Assert.Equal(4, cardContext.CountRows(new TableAccessDefinition(cards)));
+
+        var readOnly = Items();
+        readOnly.IsReadOnly = true;
+        using var readOnlyContext = ProductionDataUtils.GetProductionDbContext(readOnly);
+        var readOnlyTable = readOnlyContext.SelectQuery(new TableAccessDefinition(readOnly));
+        readOnlyTable.Rows.Add(null, "glue");
+        Assert.Throws<InvalidOperationException>(() => readOnlyContext.UpdateQuery(readOnlyTable.GetChanges()!));
     }
 
     [Fact]

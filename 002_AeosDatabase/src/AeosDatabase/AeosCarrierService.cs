@@ -208,7 +208,7 @@ public class AeosCarrierService(AeosDbContext context)
 
         if(includeFields != null) query = query.SelectMembers(includeFields);
         
-        return query.Select(p => new CarrierDto(p) { Id = objectId}).FirstOrDefault(); 
+        return query.Select(p => new CarrierDto(p)).FirstOrDefault(); 
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ public class AeosCarrierService(AeosDbContext context)
 
         if(includeFields != null) query = query.SelectMembers(includeFields);
         
-        return await query.Select(p => new CarrierDto(p) { Id = objectId}).FirstOrDefaultAsync(ct); 
+        return await query.Select(p => new CarrierDto(p)).FirstOrDefaultAsync(ct); 
     }
     
     private Dictionary<string, string> GetFreeFieldValues(long objectId, string[] includeFieldNames)

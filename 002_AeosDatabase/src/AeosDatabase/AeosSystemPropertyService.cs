@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,7 +10,7 @@ namespace AeosDatabase
     {
         private readonly AeosDbContext _context;
 
-        private static readonly Dictionary<string, string> SystemProperties =
+        private static readonly ConcurrentDictionary<string, string> SystemProperties =
             new();
 
         public AeosSystemPropertyService(AeosDbContext context)
@@ -31,7 +32,7 @@ namespace AeosDatabase
                     .Select(p => p.Value)
                     .FirstOrDefaultAsync(ct);
 
-                SystemProperties.Add(name, value);
+                SystemProperties.TryAdd(name, value);
             }
 
             return value;

@@ -28,7 +28,7 @@ public class MsSqlCommandBuilder
         }
         else
         {
-            cmd.CommandText = RewriteSelectQuery(access.DataSource.QueryText + Environment.NewLine, "COUNT(*)");
+            cmd.CommandText = RewriteSelectQuery(GetQueryText(access, access.FilterConditions.Count > 0), "COUNT(*)");
         }
 
         SetFilters(cmd, access);
@@ -46,7 +46,8 @@ public class MsSqlCommandBuilder
     public SqlCommand BuildSelectCommand(TableAccessDefinition access, bool onlyPrimaryKeys = false, string sqlWhereStatement = "")
     {
         var cmd = new SqlCommand();
-        cmd.CommandText = BuildBasicSelectQuery(access, onlyPrimaryKeys);
+        cmd.CommandText = BuildBasicSelectQuery(access, onlyPrimaryKeys,
+            access.FilterConditions.Count > 0 || !string.IsNullOrWhiteSpace(sqlWhereStatement));
         if (!string.IsNullOrWhiteSpace(sqlWhereStatement))
         {
             cmd.CommandText +=
@@ -68,7 +69,7 @@ public class MsSqlCommandBuilder
         return cmd;
     }
 
-    private string BuildBasicSelectQuery(TableAccessDefinition access, bool onlyPrimaryKeys)
+    private string BuildBasicSelectQuery(TableAccessDefinition access, bool onlyPrimaryKeys, bool filtered)
     {
         string cmdTxt;
         if (!access.DataSource.IsQueryBased)
@@ -98,7 +99,7 @@ public class MsSqlCommandBuilder
         }
         else
         {
-            cmdTxt = access.DataSource.QueryText + Environment.NewLine;
+            cmdTxt = GetQueryText(access, filtered);
             if (onlyPrimaryKeys)
             {
                 cmdTxt = RewriteSelectQuery(cmdTxt, access.DataSource.PrimaryKeyColumnName);
@@ -139,8 +140,8 @@ public class MsSqlCommandBuilder
             }
 
             columnView += i > 0 && columnView.Length > 0 ? ", " : "";
-            columnView += _commandBuilder.QuoteIdentifier(column.ColumnName) + " = @" + column.ColumnName;
-            cmd.Parameters.AddWithValue("@" + column.ColumnName, null).SourceColumn = column.ColumnName;
+            columnView += _commandBuilder.QuoteIdentifier(column.ColumnName) + " = @p" + i;
+            cmd.Parameters.AddWithValue("@p" + i, null).SourceColumn = column.ColumnName;
         }
 
         cmd.CommandText += columnView;
@@ -177,7 +178,7 @@ public class MsSqlCommandBuilder
         for (var i = 0; i < table.Columns.Count; i++)
         {
             var column = table.Columns[i];
-            if (column.ColumnName == pCol) // Skip PrimaryKey
+            if (column.ColumnName == pCol && column.AutoIncrement) // Skip an auto increment PrimaryKey
             {
                 continue;
             }
@@ -185,7 +186,7 @@ public class MsSqlCommandBuilder
             columns += i > 0 && columns.Length > 0 ? ", " : "";
             columns += _commandBuilder.QuoteIdentifier(column.ColumnName);
             values += i > 0 && values.Length > 0 ? ", " : "";
-            var pName = "@" + column.ColumnName;
+            var pName = "@p" + i;
             values += pName;
             cmd.Parameters.AddWithValue(pName, null).SourceColumn = column.ColumnName;
         }
@@ -295,7 +296,23 @@ public class MsSqlCommandBuilder
             cmd.CommandText += " ORDER BY " + _commandBuilder.QuoteIdentifier(accessDefinition.ColumnNames.First());
         }
 
-        cmd.CommandText += $" OFFSET {accessDefinition.Skip} ROWS FETCH NEXT {accessDefinition.Take} ROWS ONLY";
+        cmd.CommandText += $" OFFSET {accessDefinition.Skip} ROWS";
+        if (accessDefinition.Take > 0)
+        {
+            cmd.CommandText += $" FETCH NEXT {accessDefinition.Take} ROWS ONLY";
+        }
+    }
+
+    /// <summary>
+    /// The data source's query; where filters are added to a query with a WHERE of its own, it is read as a derived
+    /// table, so that the filters neither follow a second WHERE nor mix with its conditions.
+    /// </summary>
+    private static string GetQueryText(TableAccessDefinition access, bool filtered)
+    {
+        var query = access.DataSource.QueryText + Environment.NewLine;
+        return filtered && query.Contains("WHERE", StringComparison.InvariantCultureIgnoreCase)
+            ? "SELECT * FROM (" + query + ") AS [query]"
+            : query;
     }
 
     private string RewriteSelectQuery(string query, string selectors)

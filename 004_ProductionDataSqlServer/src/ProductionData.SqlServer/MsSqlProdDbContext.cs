@@ -183,61 +183,58 @@ public class MsSqlProdDbContext : ProductionDbContext
                 }
             }
 
-            if (table2RefreshIsNew)
+            // Set DataTable meta-data coming from DataSources & DataBase.
+            table.Namespace = access.DataSource.TableSchema;
+            table.TableName = tName;
+            var primaryKey = table.Columns[access.DataSource.PrimaryKeyColumnName];
+            if (primaryKey == null)
             {
-                // Set DataTable meta-data coming from DataSources & DataBase.
-                table.Namespace = access.DataSource.TableSchema;
-                table.TableName = tName;
-                var primaryKey = table.Columns[access.DataSource.PrimaryKeyColumnName];
-                if (primaryKey == null)
+                throw new InvalidOperationException("No PrimaryKey column found in DataTable for Table '" + tName +
+                                                    "'");
+            }
+
+            try
+            {
+                table.PrimaryKey = [primaryKey];
+            }
+            catch (ArgumentException)
+            {
+                _logger.Error(
+                    "The DataSource with the name '{name}' has a PrimaryKey column '{pCol}' which is not unique.",
+                    access.DataSource.Name, primaryKey.ColumnName
+                );
+                throw new InvalidOperationException("The values of the PrimaryKey column are not unique.");
+            }
+
+            var schema = access.DataSource.TableSchema;
+            primaryKey.AutoIncrement = Utils.IsColumnAutoIncrement(_connection,
+                string.IsNullOrWhiteSpace(schema) ? tName : $"{schema}.{tName}", primaryKey.ColumnName);
+            // Find the greatest Id in order to set Auto increment
+            // Doing this is useful in case we must create new rows in the client (WinForms).
+            // This step is MANDATORY to work. In any other case a new row would have an auto increment below
+            // the data source context.
+            if (primaryKey.AutoIncrement)
+            {
+                var maxKey = 1L;
+                foreach (DataRow row in table.Rows)
                 {
-                    throw new InvalidOperationException("No PrimaryKey column found in DataTable for Table '" + tName +
-                                                        "'");
+                    var val = Convert.ToInt64(row[primaryKey.ColumnName]);
+                    maxKey = val > maxKey ? val : maxKey;
                 }
 
-                try
-                {
-                    table.PrimaryKey = [primaryKey];
-                }
-                catch (ArgumentException)
-                {
-                    _logger.Error(
-                        "The DataSource with the name '{name}' has a PrimaryKey column '{pCol}' which is not unique.",
-                        access.DataSource.Name, primaryKey.ColumnName
-                    );
-                    throw new InvalidOperationException("The values of the PrimaryKey column are not unique.");
-                }
+                primaryKey.AutoIncrementSeed = ++maxKey;
+            }
 
-                var schema = access.DataSource.TableSchema;
-                primaryKey.AutoIncrement = Utils.IsColumnAutoIncrement(_connection,
-                    string.IsNullOrWhiteSpace(schema) ? tName : $"{schema}.{tName}", primaryKey.ColumnName);
-                // Find the greatest Id in order to set Auto increment
-                // Doing this is useful in case we must create new rows in the client (WinForms).
-                // This step is MANDATORY to work. In any other case a new row would have an auto increment below
-                // the data source context.
-                if (primaryKey.AutoIncrement)
-                {
-                    var maxKey = 1;
-                    foreach (DataRow row in table.Rows)
-                    {
-                        var val = (int)row[primaryKey.ColumnName];
-                        maxKey = val > maxKey ? val : maxKey;
-                    }
+            // Set commands only if it comes from SELECT command, new added tables are read-only.
+            if (table2RefreshIsNew && !access.DataSource.IsReadOnly)
+            {
+                _adapter.InsertCommand = _builder.BuildAdapterInsertCommand(table);
+                _adapter.UpdateCommand = _builder.BuildAdapterUpdateCommand(table);
+                _adapter.DeleteCommand = _builder.BuildAdapterDeleteCommand(table);
 
-                    primaryKey.AutoIncrementSeed = ++maxKey;
-                }
-
-                // Set commands only if it comes from SELECT command, new added tables are read-only.
-                if (!access.DataSource.IsReadOnly)
-                {
-                    _adapter.InsertCommand = _builder.BuildAdapterInsertCommand(table);
-                    _adapter.UpdateCommand = _builder.BuildAdapterUpdateCommand(table);
-                    _adapter.DeleteCommand = _builder.BuildAdapterDeleteCommand(table);
-
-                    _adapter.InsertCommand.Connection = _connection;
-                    _adapter.UpdateCommand.Connection = _connection;
-                    _adapter.DeleteCommand.Connection = _connection;
-                }
+                _adapter.InsertCommand.Connection = _connection;
+                _adapter.UpdateCommand.Connection = _connection;
+                _adapter.DeleteCommand.Connection = _connection;
             }
         }
         finally
@@ -281,8 +278,12 @@ public class MsSqlProdDbContext : ProductionDbContext
         if (_adapter is null)
         {
             _adapter = new SqlDataAdapter();
+            _adapter.InsertCommand = _builder.BuildAdapterInsertCommand(changes);
             _adapter.UpdateCommand = _builder.BuildAdapterUpdateCommand(changes);
+            _adapter.DeleteCommand = _builder.BuildAdapterDeleteCommand(changes);
+            _adapter.InsertCommand.Connection = _connection;
             _adapter.UpdateCommand.Connection = _connection;
+            _adapter.DeleteCommand.Connection = _connection;
         }
 
         try
@@ -313,17 +314,17 @@ public class MsSqlProdDbContext : ProductionDbContext
 
             if (addedRows > 0)
             {
-                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.InsertCommand.CommandText);
+                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.InsertCommand?.CommandText);
             }
 
             if (modifiedRows > 0)
             {
-                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.UpdateCommand.CommandText);
+                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.UpdateCommand?.CommandText);
             }
 
             if (deletedRows > 0)
             {
-                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.DeleteCommand.CommandText);
+                _logger.Debug("Exec SQL Command: '{cmd}'", _adapter.DeleteCommand?.CommandText);
             }
 
             return _adapter.Update(changes);

@@ -59,7 +59,7 @@ namespace solreVex.ProductionData.SqlServerShared
 
     public static List<Dictionary<string, object>> FetchEntries(this DbCommand cmd)
     {
-      var reader = cmd.ExecuteReader();
+      using var reader = cmd.ExecuteReader();
 
       var entries = new List<Dictionary<string, object>>();
       

@@ -37,7 +37,10 @@ namespace solreVex.ProductionData.SqlServerShared
         case "datetimeoffset":
           return typeof(System.DateTime);
         case "money":
+        case "smallmoney":
         case "decimal":
+        case "numeric":
+          return typeof(decimal);
         case "real":
           return typeof(float);
         case "float":  return typeof(double);
@@ -267,10 +270,10 @@ namespace solreVex.ProductionData.SqlServerShared
         // generate duplicate keys
         if (primaryKeyColumn.AutoIncrement)
         {
-          var id = 1;
+          var id = 1L;
           foreach (DataRow row in data.Rows)
           {
-            var rowId = (int)row[primaryKeyColumn.ColumnName];
+            var rowId = System.Convert.ToInt64( row[primaryKeyColumn.ColumnName] );
             id = rowId > id ? rowId : id;
           }
 

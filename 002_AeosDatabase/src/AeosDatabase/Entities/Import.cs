@@ -194,6 +194,8 @@ public sealed class Import
 			"111" => "Option OSS-SO not active",
 			"112" => "Option OffLine not active",
 			"113" => "Option Cabinet - Keys not active",
+			null => "Import not processed yet.",
+			_ => $"Unknown import error code {Errorcode}."
 		};
 	}
 }

@@ -318,10 +318,8 @@ WHERE 1=1";
                 // retrieve free field data for this carrier
                 if (!freeFieldData.TryGetValue(objectId, out var ffValues))
                 {
-                    // Unable to retrieve carrier. This indicates a race condition 
-                    _logger.Error("While appending free-field data, could not find carrier with id {Id} in data. Skipping row.",
-                        objectId);
-                    continue;
+                    // No values of these free fields are assigned to this carrier; it still gets its other columns
+                    ffValues = [];
                 }
                 // here the carriers are updated with the values from free fields
                 foreach (var (key, value) in ffValues)
@@ -588,7 +586,11 @@ ORDER BY f.carrierobjectid, f0.Name";
         // add take/skip
         if (access.Take > 0 || access.Skip > 0)
         {
-            cmd.CommandText += $" OFFSET {access.Skip} ROWS FETCH NEXT {access.Take} ROWS ONLY";
+            cmd.CommandText += $" OFFSET {access.Skip} ROWS";
+            if (access.Take > 0)
+            {
+                cmd.CommandText += $" FETCH NEXT {access.Take} ROWS ONLY";
+            }
         }
         
         // validate sql before returning it
@@ -836,7 +838,11 @@ ORDER BY f.carrierobjectid, f0.Name";
             // inc
             paramCound++;
         }
-        cmd.CommandText += whereTxt;
+        // only free fields: no condition to add
+        if (paramCound > 0)
+        {
+            cmd.CommandText += whereTxt;
+        }
     }
 
     /// <summary>
