@@ -153,7 +153,7 @@ public class MsSqlProdDbContext : ProductionDbContext
         }
 
         var tName = access.DataSource.TableName;
-        var table2RefreshIsNew = false;
+        var adapterIsNew = false;
         try
         {
             if (_connection.State != ConnectionState.Open)
@@ -163,7 +163,7 @@ public class MsSqlProdDbContext : ProductionDbContext
 
             if (_adapter is null)
             {
-                table2RefreshIsNew = true;
+                adapterIsNew = true;
                 _adapter = new SqlDataAdapter();
             }
 
@@ -226,7 +226,7 @@ public class MsSqlProdDbContext : ProductionDbContext
             }
 
             // Set commands only if it comes from SELECT command, new added tables are read-only.
-            if (table2RefreshIsNew && !access.DataSource.IsReadOnly)
+            if (adapterIsNew && !access.DataSource.IsReadOnly)
             {
                 _adapter.InsertCommand = _builder.BuildAdapterInsertCommand(table);
                 _adapter.UpdateCommand = _builder.BuildAdapterUpdateCommand(table);

@@ -48,7 +48,7 @@ public class AeosProdDbContext: ProductionDbContext
     /// <example>LastName;Skywalker|FirstName;Anakin</example>
     private static readonly Regex WhereStatementRegex = new(@"(([\w\d -\.]+);([\w\d -\.]+)\|*)", RegexOptions.Compiled | RegexOptions.CultureInvariant);
     private readonly ColumnDefinition? _colBadge;
-    private readonly ColumnDefinition? _colDepartement;
+    private readonly ColumnDefinition? _colDepartment;
     private readonly ColumnDefinition? _colPicture;
     private readonly ColumnDefinition? _colContactTitle;
     private readonly ColumnDefinition? _colContactInitials;
@@ -76,7 +76,7 @@ public class AeosProdDbContext: ProductionDbContext
         {
             // extract column definitions we're interested in
             _colBadge = _dataSource.GetColumn(columnName: COL_BADGENUMBER);
-            _colDepartement = _dataSource.GetColumn(columnName: COL_DEPARTEMENT);
+            _colDepartment = _dataSource.GetColumn(columnName: COL_DEPARTEMENT);
             _colPicture = _dataSource.GetColumn(columnName: COL_PICTURE);
             _colContactTitle = _dataSource.GetColumn(columnName: COL_CONTACT_TITLE, entityName: TABLE_CONTACT);
             _colContactInitials = _dataSource.GetColumn(columnName: COL_CONTACT_INITIALS, entityName: TABLE_CONTACT);
@@ -107,7 +107,7 @@ public class AeosProdDbContext: ProductionDbContext
     private void UpdateIncludes(TableAccessDefinition access)
     {
         _includeBadge = _colBadge != null && !_colBadge.Ignore && (access.IncludeHiddenColumns || !_colBadge.IsHidden);
-        _includeDepartment = _colDepartement != null && !_colDepartement.Ignore && (access.IncludeHiddenColumns || !_colDepartement.IsHidden);
+        _includeDepartment = _colDepartment != null && !_colDepartment.Ignore && (access.IncludeHiddenColumns || !_colDepartment.IsHidden);
         _includePicture = _colPicture != null && !_colPicture.Ignore && (access.IncludeHiddenColumns || !_colPicture.IsHidden);
         _includeContactTitle = _colContactTitle != null && !_colContactTitle.Ignore && (access.IncludeHiddenColumns || !_colContactTitle.IsHidden);
         _includeContactInitials = _colContactInitials != null && !_colContactInitials.Ignore && (access.IncludeHiddenColumns || !_colContactInitials.IsHidden);
@@ -342,7 +342,7 @@ WHERE 1=1";
 
             if (_includeDepartment)
             {
-                var dept = GetDepartement(objectId);
+                var dept = GetDepartment(objectId);
                 carrier[COL_DEPARTEMENT] = dept;
             }
         }
@@ -367,7 +367,7 @@ WHERE [t].[carrierobjectid] = @objectId AND [t].[withdrawn] = CAST(0 AS bit)";
         return Convert.ToString(data) ?? "";
     }
     
-    private string GetDepartement(long id)
+    private string GetDepartment(long id)
     {
         using var cmd = _connection.CreateCommand();
         cmd.CommandText = @"SELECT TOP(1) [d].[name]
@@ -786,7 +786,7 @@ ORDER BY f.carrierobjectid, f0.Name";
         var whereTxt = wherePresent ? " AND " : " WHERE ";
         
         // track how many parameters we've built
-        var paramCound = 0;
+        var paramCount = 0;
         foreach (var condition in access.FilterConditions)
         {
             // get referenced column definition
@@ -806,7 +806,7 @@ ORDER BY f.carrierobjectid, f0.Name";
             }
             
             // some conditional magic (ugly)
-            if (paramCound > 0)
+            if (paramCount > 0)
             {
                 // separate multiple where statements with or if lax; and otherwise
                 whereTxt += access.FilterIsLax ? "OR " : "AND ";
@@ -826,7 +826,7 @@ ORDER BY f.carrierobjectid, f0.Name";
             }
             
             // append parameter + space
-            var pn = $"@val{paramCound}";
+            var pn = $"@val{paramCount}";
             whereTxt += pn + " ";
             
             // set value of parameter
@@ -836,10 +836,10 @@ ORDER BY f.carrierobjectid, f0.Name";
             cmd.Parameters.Add(p);
             
             // inc
-            paramCound++;
+            paramCount++;
         }
         // only free fields: no condition to add
-        if (paramCound > 0)
+        if (paramCount > 0)
         {
             cmd.CommandText += whereTxt;
         }

@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace AeosDatabase.Entities.Carriers;
 
-internal sealed class CarrierConfig : IEntityTypeConfiguration<Carrier>
+internal sealed class CarrierConfiguration : IEntityTypeConfiguration<Carrier>
 {
     public void Configure(EntityTypeBuilder<Carrier> builder)
     {

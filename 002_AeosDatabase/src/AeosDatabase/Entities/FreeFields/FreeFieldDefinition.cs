@@ -111,7 +111,7 @@ public sealed class FreeFieldDefinition : IAeosEntity
     public string Name { get; set; } = "";
 }
 
-internal sealed class FreeFieldDefinitionMapper : IEntityTypeConfiguration<FreeFieldDefinition>
+internal sealed class FreeFieldDefinitionConfiguration : IEntityTypeConfiguration<FreeFieldDefinition>
 {
     public void Configure(EntityTypeBuilder<FreeFieldDefinition> builder)
     {

@@ -50,7 +50,7 @@ public sealed class Token : IAeosEntity
     public IdentifierType? IdentifierType { get; set; }
  
     [Column("unitobjectid", TypeName = "bigint")]
-    public long? InitId { get; set; }
+    public long? UnitId { get; set; }
  
     [Column("locationobjectid", TypeName = "bigint")]
     public long? LocationId { get; set; }

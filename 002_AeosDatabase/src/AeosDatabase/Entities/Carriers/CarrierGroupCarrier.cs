@@ -7,7 +7,7 @@ namespace AeosDatabase.Entities.Carriers;
 /// Links a carrier to a carriergroup.
 /// </summary>
 [Table("carriergroup_carrier", Schema = "dbo")]
-public sealed class CarrierCroupCarrier : IAeosEntity
+public sealed class CarrierGroupCarrier : IAeosEntity
 {
     #region Identification properties
 
