@@ -25,7 +25,7 @@ public class AeosImportService(AeosDbContext context)
         {
             PersonnelNr = personnelNr,
             CarrierType = carrierType,
-            Function = 10,
+            Function = ImportFunctions.INS_OR_UPD_CARRIER_WO_EMPTY_FIELDS_OR_TEMPLATE,
             FreeFieldId = string.Join("|", freeFields.Keys),
             FreeFieldData = string.Join("|", freeFields.Values)
         };
@@ -54,7 +54,7 @@ public class AeosImportService(AeosDbContext context)
         {
             PersonnelNr = personnelNr,
             CarrierType = carrierType,
-            Function = 10,
+            Function = ImportFunctions.INS_OR_UPD_CARRIER_WO_EMPTY_FIELDS_OR_TEMPLATE,
             FreeFieldId = fieldName,
             FreeFieldData = fieldValue,
         };
