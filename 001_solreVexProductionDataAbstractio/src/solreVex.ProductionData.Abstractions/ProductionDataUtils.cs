@@ -11,13 +11,11 @@ public static class ProductionDataUtils
     {
         var dbConnection = dataSource.DataConnection;
 
-        ProductionDbContext dbContext = dbConnection.Provider switch
+        return dbConnection.Provider switch
         {
             ProdDataProvider.MsSql => new MsSqlProdDbContext(dataSource),
             ProdDataProvider.Aeos => new AeosProdDbContext(dataSource),
             _ => throw new InvalidEnumArgumentException($"The DbProvider '{dbConnection.Provider}' is not implemented in {nameof(GetProductionDbContext)}")
         };
-
-        return dbContext;
     }
 }

@@ -46,9 +46,7 @@ namespace AeosDatabase
         public async Task<bool> GetSystemPropertyBoolAsync(string name, CancellationToken ct = default)
         {
             var value = await GetSystemPropertyStringAsync(name, ct);
-            var comparison =
-                string.Compare(value, "true", System.StringComparison.InvariantCultureIgnoreCase);
-            return comparison == 0;
+            return string.Compare(value, "true", System.StringComparison.InvariantCultureIgnoreCase) == 0;
         }
 
         public int GetSystemPropertyInt(string name)

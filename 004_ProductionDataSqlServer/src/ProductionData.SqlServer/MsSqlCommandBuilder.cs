@@ -269,8 +269,7 @@ public class MsSqlCommandBuilder
         var ordering = "";
         foreach (var entry in orders)
         {
-            var f = _commandBuilder.QuoteIdentifier(entry.Key) + " " + GetOrder(entry.Value) + ", ";
-            ordering += f;
+            ordering += _commandBuilder.QuoteIdentifier(entry.Key) + " " + GetOrder(entry.Value) + ", ";
         }
 
         if (ordering.Length > 0)

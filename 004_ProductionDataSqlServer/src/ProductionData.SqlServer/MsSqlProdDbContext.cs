@@ -296,9 +296,9 @@ public class MsSqlProdDbContext : ProductionDbContext
             var addedRows = 0;
             var modifiedRows = 0;
             var deletedRows = 0;
-            foreach (var row in changes.Rows)
+            foreach (DataRow row in changes.Rows)
             {
-                switch (((DataRow)row).RowState)
+                switch (row.RowState)
                 {
                     case DataRowState.Added:
                         addedRows++;

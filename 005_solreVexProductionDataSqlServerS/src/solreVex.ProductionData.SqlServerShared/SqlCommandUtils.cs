@@ -50,7 +50,7 @@ namespace solreVex.ProductionData.SqlServerShared
         
         while ( reader.Read() )
         {
-          items.Add( (string)reader.GetString( 0 ) );
+          items.Add( reader.GetString( 0 ) );
         }
         
         return items;

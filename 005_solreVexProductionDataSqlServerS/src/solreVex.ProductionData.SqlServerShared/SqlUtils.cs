@@ -67,11 +67,6 @@ namespace solreVex.ProductionData.SqlServerShared
       {
         connection.Open();
       }
-
-      if (connection.State != ConnectionState.Open)
-      {
-        connection.Open();
-      }
       
       using var cmd = new SqlCommand(
         "SELECT \r\n" +

@@ -330,20 +330,17 @@ WHERE 1=1";
 
             if (_includeBadge)
             {
-                var badgenumber = GetBadgeNumber(objectId);
-                carrier[COL_BADGENUMBER] = badgenumber;
+                carrier[COL_BADGENUMBER] = GetBadgeNumber(objectId);
             }
 
             if (_includePicture)
             {
-                var picture = GetThumbnail(objectId);
-                carrier[COL_PICTURE] = picture!;
+                carrier[COL_PICTURE] = GetThumbnail(objectId)!;
             }
 
             if (_includeDepartment)
             {
-                var dept = GetDepartment(objectId);
-                carrier[COL_DEPARTEMENT] = dept;
+                carrier[COL_DEPARTEMENT] = GetDepartment(objectId);
             }
         }
         
@@ -543,8 +540,7 @@ ORDER BY f.carrierobjectid, f0.Name";
             _connection.Open();
         }
         cmd.CommandText = cmdText;
-        var dbUpdated = cmd.ExecuteNonQuery();
-        return dbUpdated;
+        return cmd.ExecuteNonQuery();
     }
     
     /// <summary>

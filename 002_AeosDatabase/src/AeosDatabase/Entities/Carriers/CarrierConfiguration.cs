@@ -12,7 +12,6 @@ internal sealed class CarrierConfiguration : IEntityTypeConfiguration<Carrier>
         builder.Property(p => p.CanBeUser).HasConversion<string>(Helpers.BoolToCharConverter);
         builder.Property(p => p.IsReadonly).HasConversion<string>(Helpers.BoolToCharConverter);
         builder.Property(p => p.IsTransient).HasConversion<string>(Helpers.BoolToCharConverter);
-        builder.Property(p => p.IsReadonly).HasConversion<string>(Helpers.BoolToCharConverter);
         builder.Property(p => p.UseInBioFilter).HasConversion<string>(Helpers.BoolToCharConverter);
     }
 }
