@@ -26,11 +26,11 @@ public sealed class Carrier : IAeosEntity
 
     #region Carrier properties
 
-    [Column("ctype", TypeName = "varchar(10)")]
-    [MaxLength(10)]
     /// <summary>
     /// Name of the carrier type.
     /// </summary>
+    [Column("ctype", TypeName = "varchar(10)")]
+    [MaxLength(10)]
     public string? CarrierTypeName { get; set; }
 
     [Required]

@@ -3,10 +3,10 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace AeosDatabase.Entities.Carriers;
 
-[Table("carriergroupdefinition", Schema = "dbo")]
 /// <summary>
 /// Represents a carriergroup definition (i.e. the definition of a carriergroup).
 /// </summary>
+[Table("carriergroupdefinition", Schema = "dbo")]
 public sealed class CarrierGroupDefinition : IAeosEntity
 {
     [Required, Key]
