@@ -179,9 +179,9 @@ namespace solreVex.ProductionData.SqlServerShared
             connection.Open();
           }
           var val = cmd.ExecuteScalar();
-          var columnId = val == null || val is System.DBNull ? 0 : (int)val;
+          var isIdentity = val == null || val is System.DBNull ? 0 : (int)val;
           
-          return columnId == 1;
+          return isIdentity == 1;
         }
         finally
         {
