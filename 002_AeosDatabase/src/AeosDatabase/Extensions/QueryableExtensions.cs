@@ -57,6 +57,11 @@ static class QueryableExtensions
 
     private static Expression GetConstantExpression(Type propertyType, string value)
     {
+        var underlyingType = Nullable.GetUnderlyingType(propertyType);
+        if (underlyingType != null)
+        {
+            return Expression.Convert(GetConstantExpression(underlyingType, value), propertyType);
+        }
         if (propertyType == typeof(string))
         {
             return Expression.Constant(value);
