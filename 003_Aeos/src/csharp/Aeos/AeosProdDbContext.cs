@@ -250,6 +250,10 @@ WHERE 1=1";
             for(var i = 0; i < whereStatements.Length; i++)
             {
                 var splitWhere = whereStatements[i].Split(';');
+                if (splitWhere.Length < 2)
+                {
+                    throw new InvalidOperationException("The where statement is invalid.");
+                }
                 cmd.CommandText += $" AND [f].[carrierobjectid] IN (SELECT [a].[carrierobjectid] FROM [dbo].[freefieldassignment] AS [a] INNER JOIN [dbo].[freefielddefinition] AS [d] ON [a].[freefieldobjectid] = [d].[objectid] WHERE [d].[name] = @n{i} AND [a].[value] = @v{i})";
                 cmd.Parameters.AddWithValue($"@n{i}", splitWhere[0]);
                 cmd.Parameters.AddWithValue($"@v{i}", splitWhere[1]);
