@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Data.SqlClient;
 using solreVex.ProductionData.SqlServerShared;
 using solreVex.Shared.Models;
@@ -51,7 +52,7 @@ public class MsSqlCommandBuilder
         if (!string.IsNullOrWhiteSpace(sqlWhereStatement))
         {
             cmd.CommandText +=
-                " WHERE " + sqlWhereStatement.Replace("WHERE", null, StringComparison.InvariantCultureIgnoreCase).Trim();
+                " WHERE " + Regex.Replace(sqlWhereStatement, @"^\s*WHERE\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant).Trim();
         }
         else
         {
@@ -317,7 +318,8 @@ public class MsSqlCommandBuilder
     private string RewriteSelectQuery(string query, string selectors)
     {
         var selectIndex = query.IndexOf("select", StringComparison.InvariantCultureIgnoreCase) + 6;
-        var fromIndex = query.IndexOf("from", StringComparison.InvariantCultureIgnoreCase);
+        var fromIndex = Regex.Match(query, @"^(?:[^()]|\((?<depth>)|\)(?<-depth>))*?(?(depth)(?!))(?<from>\bfrom\b)",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant).Groups["from"].Index;
         var removeLength = fromIndex - selectIndex;
         return query.Remove(selectIndex, removeLength).Insert(selectIndex, " " + selectors + " ");
     }
