@@ -30,12 +30,12 @@ namespace solreVex.ProductionData.SqlServerShared
         case "nvarchar":
           return typeof(string);
         case "datetime2":
-        case "time":
         case "date":
         case "datetime":
         case "smalldatetime":
-        case "datetimeoffset":
           return typeof(System.DateTime);
+        case "time": return typeof(System.TimeSpan);
+        case "datetimeoffset": return typeof(System.DateTimeOffset);
         case "money":
         case "smallmoney":
         case "decimal":
